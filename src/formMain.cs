@@ -586,9 +586,9 @@ namespace OEM_Helper
 				for (int i=0;i<exelist.Length;i++)
 				{
 					string _fullpath = exelist[i];
-					// Only the file name after the last backslash is kept, and every file in the
-					// folder is listed.
-					exeListView.Items.Add(_fullpath.Substring(_fullpath.LastIndexOf('\\')+1));
+					// Only the file name is kept, whatever the platform's separator, and every
+					// file in the folder is listed.
+					exeListView.Items.Add(Path.GetFileName(_fullpath));
 				}
 			}
 		}
@@ -765,7 +765,7 @@ namespace OEM_Helper
 			oemFolderDialog.RootFolder= Environment.SpecialFolder.Desktop;
 			oemRGUReg.Text="REGEDIT4\r\n\r\n";
 			// The Start Menu node is expanded so its Programs and Games children are visible.
-			menuTreeView.Nodes[0].Expand();
+			menuTreeView.Nodes[0].ExpandAll();
 			oemUUIDTextBox.Text = createUUID();
 		}
 
@@ -798,8 +798,8 @@ namespace OEM_Helper
 				item.SubItems.Add(			newshortcutName.Trim().Length <= 0 ? selectedEXE.Remove(selectedEXE.LastIndexOf(".")) : newshortcutName ); 
 				// Builds the path from the tree's FullPath, which uses a backslash separator. For
 				// example, Games gives "Start Menu\Programs\Games". A root node gives
-				// "\Windows\Start Menu" or "\Windows\Startup".
-				item.SubItems.Add((node.Parent != null ? node.Parent.FullPath : "\\Windows") + "\\"+node.Text);
+				// "Start Menu" or "Startup"; Generate puts "\Windows\" before it.
+				item.SubItems.Add(node.FullPath);
 				shortcutList.Items.Add(item);
 				exeListView.Items.Remove(selectedEXE);
 			}
@@ -813,7 +813,7 @@ namespace OEM_Helper
 					selectedEXE = exeFilename.Trim();
 					ListViewItem item = new ListViewItem(	selectedEXE	);
 					item.SubItems.Add(										selectedEXE.Remove(selectedEXE.LastIndexOf(".")) ); 
-					item.SubItems.Add((node.Parent != null ? node.Parent.FullPath : "\\Windows")+ "\\" + node.Text);
+					item.SubItems.Add(node.FullPath);
 					shortcutList.Items.Add(item);
 					removeList.Add(selectedEXE);
 				}
