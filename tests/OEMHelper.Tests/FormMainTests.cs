@@ -114,9 +114,10 @@ namespace OEM_Helper.Tests
 		public void BrowseListsNamesAndSkipsExistingFiles()
 		{
 			string[] existing = { "old.dsm", "old.rgu", "option.xml", "initflashfiles.txt" };
-			browse(existing.Concat(new[] { "app.exe" }).ToArray());
+			string[] all = existing.Concat(new[] { "app.exe" }).OrderBy(n => n).ToArray();
+			browse(all);
 			Assert.Equal(folder, find<TextBox>("oemPathTextBox").Text);
-			Assert.Equal(existing.Concat(new[] { "app.exe" }).OrderBy(n => n), files.Items.Cast<string>().OrderBy(n => n));
+			Assert.Equal(all, files.Items.Cast<string>().OrderBy(n => n));
 			foreach (string group in new[] { "groupDSM", "groupRGU", "groupOption", "groupInitFlash" })
 			{
 				Assert.False(find<GroupBox>(group).Enabled, group);
@@ -127,7 +128,7 @@ namespace OEM_Helper.Tests
 			find<TextBox>("oemDescTextBox").Text = "Description";
 			click("generateButton");
 			Assert.Equal(new[] { "Success" }, dialogs);
-			Assert.Equal(existing.Concat(new[] { "app.exe" }).OrderBy(n => n), Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+			Assert.Equal(all, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
 			Assert.All(Directory.GetFiles(folder), f => Assert.Equal("keep", File.ReadAllText(f)));
 		}
 
