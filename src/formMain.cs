@@ -612,8 +612,8 @@ namespace OEM_Helper
 			XMLContent.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\r");
 			XMLContent.Append("<Items>\n");
 			// The bool is written as "True" or "False", with a capital first letter.
-			XMLContent.Append("\t<Item name=\"" + oemName + "\" group=\"OEM\" checked=\"" + checkDefault+ "\">\n");
-			XMLContent.Append("\t\t<Tip>" + oemDescription + "</Tip>\n");
+			XMLContent.Append("\t<Item name=\"" + System.Security.SecurityElement.Escape(oemName) + "\" group=\"OEM\" checked=\"" + checkDefault+ "\">\n");
+			XMLContent.Append("\t\t<Tip>" + System.Security.SecurityElement.Escape(oemDescription) + "</Tip>\n");
 			XMLContent.Append("\t\t<Guid type=\"p\">" + UUID + "</Guid>\n");
 			XMLContent.Append("\t</Item>\n");
 			XMLContent.Append("</Items>\n");
@@ -649,7 +649,7 @@ namespace OEM_Helper
 				if(System.IO.Directory.Exists(oemPathTextBox.Text.Trim()))
 				{
 					if(!_dsmBool)
-						System.IO.File.Create(l_oemDir + "\\" + l_oemUUID + ".dsm");
+						System.IO.File.Create(l_oemDir + "\\" + l_oemUUID + ".dsm").Close();
 				
 					if(!_rguBool)
 					{
@@ -791,11 +791,11 @@ namespace OEM_Helper
 			if (exeListView.SelectedItems.Count == 1)
 			{
 				selectedEXE = exeListView.SelectedItem.ToString();
-				string newshortcutName = InputBox.Show("Do you want to rename the EXE?","Rename EXE", selectedEXE.Remove(selectedEXE.LastIndexOf(".")));
+				string newshortcutName = InputBox.Show("Do you want to rename the EXE?","Rename EXE", Path.GetFileNameWithoutExtension(selectedEXE));
 
 				ListViewItem item = new ListViewItem(	selectedEXE	);
 				// An empty answer falls back to the file name without its extension.
-				item.SubItems.Add(			newshortcutName.Trim().Length <= 0 ? selectedEXE.Remove(selectedEXE.LastIndexOf(".")) : newshortcutName ); 
+				item.SubItems.Add(			newshortcutName.Trim().Length <= 0 ? Path.GetFileNameWithoutExtension(selectedEXE) : newshortcutName.Trim() ); 
 				// Builds the path from the tree's FullPath, which uses a backslash separator. For
 				// example, Games gives "Start Menu\Programs\Games". A root node gives
 				// "Start Menu" or "Startup"; Generate puts "\Windows\" before it.
@@ -812,7 +812,7 @@ namespace OEM_Helper
 				{
 					selectedEXE = exeFilename.Trim();
 					ListViewItem item = new ListViewItem(	selectedEXE	);
-					item.SubItems.Add(										selectedEXE.Remove(selectedEXE.LastIndexOf(".")) ); 
+					item.SubItems.Add(										Path.GetFileNameWithoutExtension(selectedEXE) ); 
 					item.SubItems.Add(node.FullPath);
 					shortcutList.Items.Add(item);
 					removeList.Add(selectedEXE);

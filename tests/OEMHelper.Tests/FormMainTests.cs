@@ -159,14 +159,16 @@ namespace OEM_Helper.Tests
 		[Fact]
 		public void MapOneFileAsksForTheShortcutName()
 		{
-			browse("app.exe", "game.exe");
+			browse("app.exe", "game.exe", "setup");
 			answer = "My App";
 			map(tree.Nodes[1], "app.exe");
 			answer = null;
 			map(tree.Nodes[0].Nodes[0].Nodes[0], "game.exe");
-			Assert.Equal(new[] { "Rename EXE", "Rename EXE" }, dialogs);
+			map(tree.Nodes[1], "setup");
+			Assert.Equal(new[] { "Rename EXE", "Rename EXE", "Rename EXE" }, dialogs);
 			Assert.Equal(new[] { "app.exe", "My App", "Startup" }, row(0));
 			Assert.Equal(new[] { "game.exe", "game", @"Start Menu\Programs\Games" }, row(1));
+			Assert.Equal(new[] { "setup", "setup", "Startup" }, row(2));
 			Assert.Empty(files.Items);
 			Assert.Null(tree.SelectedNode);
 		}
@@ -174,11 +176,12 @@ namespace OEM_Helper.Tests
 		[Fact]
 		public void MapSeveralFilesTakesDefaultNames()
 		{
-			browse("app.exe", "game.exe", "readme.txt");
-			map(tree.Nodes[0], "app.exe", "game.exe");
+			browse("app.exe", "game.exe", "setup", "readme.txt");
+			map(tree.Nodes[0], "app.exe", "game.exe", "setup");
 			Assert.Empty(dialogs);
 			Assert.Equal(new[] { "app.exe", "app", "Start Menu" }, row(0));
 			Assert.Equal(new[] { "game.exe", "game", "Start Menu" }, row(1));
+			Assert.Equal(new[] { "setup", "setup", "Start Menu" }, row(2));
 			Assert.Equal(new[] { "readme.txt" }, files.Items.Cast<string>());
 			Assert.Null(tree.SelectedNode);
 		}
@@ -224,24 +227,25 @@ namespace OEM_Helper.Tests
 			tree.SelectedNode = tree.Nodes[0].Nodes[0];
 			find<TextBox>("menuNewItemTextBox").Text = "Tools";
 			click("addNewButton");
-			answer = "My App";
+			answer = " My App ";
 			map(tree.Nodes[1], "app.exe");
 			answer = null;
 			map(tree.Nodes[0].Nodes[0].Nodes[0], "game.exe");
 			map(tree.Nodes[0].Nodes[0].Nodes[1], "tool.exe");
 			find<TextBox>("oemRGUReg").Text = "REGEDIT4\r\n\r\n[HKEY_LOCAL_MACHINE\\Software\\Oem]\r\n\r\n";
-			find<TextBox>("oemNameTextBox").Text = " My OEM ";
-			find<TextBox>("oemDescTextBox").Text = "Tools for all";
+			find<TextBox>("oemNameTextBox").Text = " Smith & Sons ";
+			find<TextBox>("oemDescTextBox").Text = "Tools for \"all\" <devices>";
 			find<CheckBox>("oemEnableCheckBox").Checked = true;
 			dialogs.Clear();
 			click("generateButton");
 
 			Assert.Equal(new[] { "Success" }, dialogs);
 			Assert.Equal(0, new FileInfo(Path.Combine(folder, uuid + ".dsm")).Length);
+			File.Open(Path.Combine(folder, uuid + ".dsm"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 			Assert.Equal(Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes("REGEDIT4\r\n\r\n[HKEY_LOCAL_MACHINE\\Software\\Oem]\r\n")),
 				File.ReadAllBytes(Path.Combine(folder, uuid + ".rgu")));
-			Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\r<Items>\n\t<Item name=\"My OEM\" group=\"OEM\" checked=\"True\">\n"
-				+ "\t\t<Tip>Tools for all</Tip>\n\t\t<Guid type=\"p\">" + uuid + "</Guid>\n\t</Item>\n</Items>\n",
+			Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\r<Items>\n\t<Item name=\"Smith &amp; Sons\" group=\"OEM\" checked=\"True\">\n"
+				+ "\t\t<Tip>Tools for &quot;all&quot; &lt;devices&gt;</Tip>\n\t\t<Guid type=\"p\">" + uuid + "</Guid>\n\t</Item>\n</Items>\n",
 				File.ReadAllText(Path.Combine(folder, "option.xml")));
 			Assert.Equal("41#\"\\Windows\\app.exe\"", File.ReadAllText(Path.Combine(folder, "My App.lnk")));
 			Assert.Equal("41#\"\\Windows\\game.exe\"", File.ReadAllText(Path.Combine(folder, "game.lnk")));
