@@ -680,7 +680,7 @@ namespace OEM_Helper
 					// executable's name under \Windows.
 					foreach (ListViewItem exeItem in shortcutList.Items) 
 					{
-						writeToFile(l_oemDir + "\\" + @exeItem.SubItems[1].Text.Trim()+ ".lnk", "41#\"" + @"\Windows\" + exeItem.Text + "\"", Encoding.Default);
+						writeToFile(l_oemDir + "\\" + exeItem.SubItems[1].Text.Trim()+ ".lnk", "41#\"" + @"\Windows\" + exeItem.Text + "\"", Encoding.Default);
 
 						string[] directoryNames = exeItem.SubItems[2].Text.Split('\\');
 						for (int i=0;i< directoryNames.Length;i++)
